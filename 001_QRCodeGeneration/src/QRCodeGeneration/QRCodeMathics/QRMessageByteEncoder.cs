@@ -1,0 +1,26 @@
+using System;
+using System.Text;
+
+namespace QRCode
+{
+    internal class QRMessageByteEncoder : QRMessageEncoderAbstract
+    {
+        internal QRMessageByteEncoder(string qrCodeMessage, byte qrCodeVersion, QRErrorCorrectionLevel qrCodeErrorCorrectionLevel) : base(qrCodeMessage, qrCodeVersion, qrCodeErrorCorrectionLevel)
+        {
+            this.EncodingMode = QREncodingMode.Byte;
+        }
+
+        protected override string GetMessageAsBinaryString()
+        {
+            System.Text.Encoding httpEncoding = Encoding.GetEncoding(28591);
+            byte[] messageAsByte = httpEncoding.GetBytes(this.qrCodeMessage);
+            StringBuilder stringBuilder = new StringBuilder("");
+            for (int i = 0; i < messageAsByte.Length; i++)
+            {
+                stringBuilder.Append(Convert.ToString(messageAsByte[i], 2).PadLeft(8, '0'));
+            }
+
+            return stringBuilder.ToString();
+        }
+    }
+}
