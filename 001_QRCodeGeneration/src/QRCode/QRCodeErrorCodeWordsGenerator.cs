@@ -259,7 +259,7 @@ namespace QRCode
             {
                 polynomial_generator_multiplicated = MultipleGeneratorPolynomialByLeadTerm(polynomial_generator_multiplicated_simple_2, temp_polynomial, ErrorCorrectionCount);
 
-                if (i == 0)
+                if (polynomial_generator_multiplicated_simple_3.Count == 0)
                 {
                     polynomial_generator_multiplicated_simple_3 = new List<PolynomialSequence>(the_message_list);
                     if (polynomial_generator_multiplicated_simple_3.Count > polynomial_generator_multiplicated.Count)

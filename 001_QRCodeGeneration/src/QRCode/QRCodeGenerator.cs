@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
 
@@ -157,6 +158,10 @@ namespace QRCode
 
             XmlNode svgRectNode = GetPreparedSvgRectNode(xmldoc);
             byte[,] qrMatrix = QRCodeMatrix.GetQRCodeMatrix();
+            //Bildgröße angeben, sonst wird das SVG-Bild abgeschnitten oder gar nicht dargestellt
+            string imageSize = (qrMatrix.GetLength(0) * qrModulWidthOnImage).ToString();
+            ((XmlElement)svgNode).SetAttribute("width", imageSize);
+            ((XmlElement)svgNode).SetAttribute("height", imageSize);
             for (byte i = 0; i < qrMatrix.GetLength(0); i++)
             {
                 for (byte j = 0; j < qrMatrix.GetLength(0); j++)
@@ -259,8 +264,9 @@ namespace QRCode
         /// <returns>Byte[]</returns>
         public byte[] GetJpegAsByteArray()
         {
-            ImageConverter converter = new ImageConverter();
-            return (byte[])converter.ConvertTo(PrepareBitmapObject(), typeof(byte[]));
+            MemoryStream stream = new MemoryStream();
+            PrepareBitmapObject().Save(stream, ImageFormat.Jpeg);
+            return stream.ToArray();
         }
 
     }//QR_Code_Class
