@@ -6,7 +6,7 @@ using System.Text;
 namespace QRCode
 {
     /// <summary>
-    /// Berechnet die Fehlerkorrekturcodewörter mithilfe der REed-Salomon-Fehlerkorrektur in Bezug welches Fehlerkorrekturlevels benötigt 
+    /// Berechnet die Fehlerkorrekturcodewörter mithilfe der Reed-Solomon-Fehlerkorrektur in Bezug welches Fehlerkorrekturlevels benötigt 
     /// wird.
     /// </summary>
     class QRCodeErrorCodeWordsGenerator
@@ -107,46 +107,46 @@ namespace QRCode
         /// </remarks>
         private List<PolynomialSequence> GetPolynomialGenerator()
         {
-            List<PolynomialSequence> polynomialGeneratorMultiplicated1 = new List<PolynomialSequence>();
-            List<PolynomialSequence> polynomialGeneratorMultiplicated2 = new List<PolynomialSequence>();
+            List<PolynomialSequence> nextFactor = new List<PolynomialSequence>();
+            List<PolynomialSequence> generatorProduct = new List<PolynomialSequence>();
 
-            //Startwert des Generatorpolynoms in polynomialGeneratorMultiplicated2:
+            //Startwert des Generatorpolynoms in generatorProduct:
             PolynomialSequence loopElement;
             loopElement.AlphaValue = 0;
             loopElement.XValue = 1;
-            polynomialGeneratorMultiplicated2.Add(loopElement);
+            generatorProduct.Add(loopElement);
             loopElement.AlphaValue = 0;
             loopElement.XValue = 0;
-            polynomialGeneratorMultiplicated2.Add(loopElement);
+            generatorProduct.Add(loopElement);
 
             //Danach erfolgt die Berechnung der Potenzen des Erzeugerpolynoms in Abhängigkeit der Codewörter: 
-            byte fillValueI = (byte)(Config.GetNumberOfRequiredErrorCorrectionCodewords(qrVersion, errorCorrectionLevel) - 1);
-            for (byte i = 0; i < fillValueI; i++)
+            byte numberOfFurtherFactors = (byte)(Config.GetNumberOfRequiredErrorCorrectionCodewords(qrVersion, errorCorrectionLevel) - 1);
+            for (byte i = 0; i < numberOfFurtherFactors; i++)
             {
                 loopElement.AlphaValue = 0;
                 loopElement.XValue = 1;
-                polynomialGeneratorMultiplicated1.Add(loopElement);
+                nextFactor.Add(loopElement);
 
                 loopElement.AlphaValue = (ushort)(i + 1);
                 loopElement.XValue = 0;
-                polynomialGeneratorMultiplicated1.Add(loopElement);
+                nextFactor.Add(loopElement);
 
-                List<PolynomialSequence> polynomialGeneratorMultiplicated3 = new List<PolynomialSequence>();
-                for (byte j = 0; j < polynomialGeneratorMultiplicated2.Count; j++)
+                List<PolynomialSequence> expandedProduct = new List<PolynomialSequence>();
+                for (byte j = 0; j < generatorProduct.Count; j++)
                 {
-                    for (byte m = 0; m < polynomialGeneratorMultiplicated1.Count; m++)
+                    for (byte m = 0; m < nextFactor.Count; m++)
                     {
-                        loopElement.AlphaValue = (ushort)(polynomialGeneratorMultiplicated2[j].AlphaValue + polynomialGeneratorMultiplicated1[m].AlphaValue);
-                        loopElement.XValue = (ushort)(polynomialGeneratorMultiplicated2[j].XValue + polynomialGeneratorMultiplicated1[m].XValue);
+                        loopElement.AlphaValue = (ushort)(generatorProduct[j].AlphaValue + nextFactor[m].AlphaValue);
+                        loopElement.XValue = (ushort)(generatorProduct[j].XValue + nextFactor[m].XValue);
 
-                        polynomialGeneratorMultiplicated3.Add(loopElement);
+                        expandedProduct.Add(loopElement);
                     }
                 }
-                polynomialGeneratorMultiplicated2 = new List<PolynomialSequence>(SimplifyPolinomialGeneratorBySamePotencies(polynomialGeneratorMultiplicated3));
-                polynomialGeneratorMultiplicated1.Clear();
-                polynomialGeneratorMultiplicated3.Clear();
+                generatorProduct = new List<PolynomialSequence>(SimplifyPolinomialGeneratorBySamePotencies(expandedProduct));
+                nextFactor.Clear();
+                expandedProduct.Clear();
             }
-            return polynomialGeneratorMultiplicated2;
+            return generatorProduct;
         }
 
         /// <summary>
@@ -225,11 +225,11 @@ namespace QRCode
         /// </remarks>
         private CodewordBlock CalculateErrorCorrecturWords(CodewordBlock dataCodeWordsAsDecimal)
         {
-            List<PolynomialSequence> the_message_list = new List<PolynomialSequence>();
-            List<PolynomialSequence> generator_full_list = new List<PolynomialSequence>();
-            List<PolynomialSequence> polynomial_generator_multiplicated;
-            List<PolynomialSequence> polynomial_generator_multiplicated_simple_2 = new List<PolynomialSequence>();
-            List<PolynomialSequence> polynomial_generator_multiplicated_simple_3 = new List<PolynomialSequence>();
+            List<PolynomialSequence> messagePolynomial = new List<PolynomialSequence>();
+            List<PolynomialSequence> xorResult = new List<PolynomialSequence>();
+            List<PolynomialSequence> multipliedGenerator;
+            List<PolynomialSequence> raisedGenerator = new List<PolynomialSequence>();
+            List<PolynomialSequence> remainder = new List<PolynomialSequence>();
             PolynomialSequence new_sequence;
 
             byte ErrorCorrectionCount = Config.GetNumberOfRequiredErrorCorrectionCodewords(qrVersion, errorCorrectionLevel);
@@ -239,90 +239,90 @@ namespace QRCode
             {
                 new_sequence.AlphaValue = dataCodeWordsAsDecimal.Data[i];
                 new_sequence.XValue = (ushort)(dataCodeWordsAsDecimal.Data.Length - i + ErrorCorrectionCount - 1);
-                the_message_list.Add(new_sequence);
+                messagePolynomial.Add(new_sequence);
             }
 
-            PolynomialSequence temp_polynomial = the_message_list[0];
+            PolynomialSequence leadTerm = messagePolynomial[0];
             //Das Generatorpolynom wird auf den Grad des Nachrichtenpolynoms angehoben
-            ushort X_Exponential_Rest = (ushort)(temp_polynomial.XValue - polynomialGenerator[0].XValue);
+            ushort xExponentDifference = (ushort)(leadTerm.XValue - polynomialGenerator[0].XValue);
             for (ushort i = 0; i < polynomialGenerator.Count; i++)
             {
                 new_sequence.AlphaValue = polynomialGenerator[i].AlphaValue;
-                new_sequence.XValue = (ushort)(polynomialGenerator[i].XValue + X_Exponential_Rest);
-                polynomial_generator_multiplicated_simple_2.Add(new_sequence);
+                new_sequence.XValue = (ushort)(polynomialGenerator[i].XValue + xExponentDifference);
+                raisedGenerator.Add(new_sequence);
             }
 
-            int count_error = 0;
+            int numberOfTerms = 0;
 
             //Gleichung lösen
-            for (ushort i = 0; i < the_message_list.Count; i++)
+            for (ushort i = 0; i < messagePolynomial.Count; i++)
             {
-                polynomial_generator_multiplicated = MultipleGeneratorPolynomialByLeadTerm(polynomial_generator_multiplicated_simple_2, temp_polynomial, ErrorCorrectionCount);
+                multipliedGenerator = MultipleGeneratorPolynomialByLeadTerm(raisedGenerator, leadTerm, ErrorCorrectionCount);
 
-                if (polynomial_generator_multiplicated_simple_3.Count == 0)
+                if (remainder.Count == 0)
                 {
-                    polynomial_generator_multiplicated_simple_3 = new List<PolynomialSequence>(the_message_list);
-                    if (polynomial_generator_multiplicated_simple_3.Count > polynomial_generator_multiplicated.Count)
+                    remainder = new List<PolynomialSequence>(messagePolynomial);
+                    if (remainder.Count > multipliedGenerator.Count)
                     {
-                        count_error = polynomial_generator_multiplicated_simple_3.Count;
+                        numberOfTerms = remainder.Count;
                     }
                     else
                     {
-                        count_error = polynomial_generator_multiplicated.Count;
+                        numberOfTerms = multipliedGenerator.Count;
                     }
                 }
-                ushort simple3Potency;
-                ushort simple2Potency;
+                ushort remainderCoefficient;
+                ushort generatorCoefficient;
                 ushort xOR_Operation;
                 //XOR-Operation 
-                for (int j = 0; j < count_error; j++)
+                for (int j = 0; j < numberOfTerms; j++)
                 {
 
-                    simple3Potency = GetAlphaPotencyForm(polynomial_generator_multiplicated_simple_3, j);
+                    remainderCoefficient = GetAlphaPotencyForm(remainder, j);
 
-                    simple2Potency = GetAlphaPotencyForm(polynomial_generator_multiplicated, j);
-                    xOR_Operation = (ushort)(simple3Potency ^ simple2Potency);
+                    generatorCoefficient = GetAlphaPotencyForm(multipliedGenerator, j);
+                    xOR_Operation = (ushort)(remainderCoefficient ^ generatorCoefficient);
                     new_sequence.AlphaValue = xOR_Operation;
 
-                    new_sequence.XValue = (ushort)(temp_polynomial.XValue - j);
+                    new_sequence.XValue = (ushort)(leadTerm.XValue - j);
 
-                    generator_full_list.Add(new_sequence);
+                    xorResult.Add(new_sequence);
                 }
 
                 //Ein führender Nullterm wird entfernt.
-                int include_error = 0;
-                if (generator_full_list[0].AlphaValue == 0)
+                int removedLeadingTerms = 0;
+                if (xorResult[0].AlphaValue == 0)
                 {
-                    generator_full_list.RemoveAt(0);
-                    include_error += 1;
+                    xorResult.RemoveAt(0);
+                    removedLeadingTerms += 1;
                 }
-                if (include_error == 0)
+                if (removedLeadingTerms == 0)
                 {
                     i -= 1;
                 }
-                if (count_error > ErrorCorrectionCount + 1)
+                if (numberOfTerms > ErrorCorrectionCount + 1)
                 {
-                    if (ErrorCorrectionCount >= generator_full_list.Count)
+                    if (ErrorCorrectionCount >= xorResult.Count)
                     {
-                        count_error = polynomial_generator_multiplicated_simple_3.Count - 1;
+                        numberOfTerms = remainder.Count - 1;
                     }
                     else
                     {
-                        count_error = polynomial_generator_multiplicated_simple_3.Count - include_error;
+                        numberOfTerms = remainder.Count - removedLeadingTerms;
                     }
                 }
 
-                temp_polynomial = generator_full_list[0];
-                polynomial_generator_multiplicated_simple_3 = new List<PolynomialSequence>(generator_full_list);
-                polynomial_generator_multiplicated.Clear();
-                generator_full_list.Clear();
+                leadTerm = xorResult[0];
+                remainder = new List<PolynomialSequence>(xorResult);
+                multipliedGenerator.Clear();
+                xorResult.Clear();
             }
 
-            CodewordBlock qrCodeBlock = new CodewordBlock((byte)Config.GetNumberOfRequiredErrorCorrectionCodewords(qrVersion, errorCorrectionLevel));
+            CodewordBlock qrCodeBlock = new CodewordBlock(ErrorCorrectionCount);
 
             for (ushort i = 0; i < qrCodeBlock.Data.Length; i++)
             {
-                qrCodeBlock.Data[i] = polynomial_generator_multiplicated_simple_3[i].AlphaValue;
+                qrCodeBlock.Data[i] = remainder[i].AlphaValue;
             }
             return qrCodeBlock;
         }
@@ -335,16 +335,16 @@ namespace QRCode
         /// <returns></returns>
         private ushort GetAlphaPotencyForm(List<PolynomialSequence> list, int positionIndex)
         {
-            ushort simple3Potency;
+            ushort alphaValue;
             if (positionIndex > list.Count - 1)
             {
-                simple3Potency = 0;
+                alphaValue = 0;
             }
             else
             {
-                simple3Potency = list[positionIndex].AlphaValue;
+                alphaValue = list[positionIndex].AlphaValue;
             }
-            return simple3Potency;
+            return alphaValue;
         }
 
         /// <summary>
@@ -369,19 +369,19 @@ namespace QRCode
         /// <returns></returns>
         internal string GetDataWordsAndErrorWordsBits()
         {
-            QRMessageEncoderAbstract logg_Optimizer;
+            QRMessageEncoderAbstract messageEncoder;
             switch (encodingMode)
             {
                 case QREncodingMode.Numeric:
-                    logg_Optimizer = new QRMessageNumericEncoder(message, qrVersion, errorCorrectionLevel);
+                    messageEncoder = new QRMessageNumericEncoder(message, qrVersion, errorCorrectionLevel);
                     break;
                 case QREncodingMode.Byte:
-                    logg_Optimizer = new QRMessageByteEncoder(message, qrVersion, errorCorrectionLevel);
+                    messageEncoder = new QRMessageByteEncoder(message, qrVersion, errorCorrectionLevel);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(string.Format("Die Klasse unterstützt den übergebenen EncodeMode {0} nicht.", encodingMode));
             }
-            finalMessageAsDecimalArray = logg_Optimizer.GetMessageAsDecimalArray();
+            finalMessageAsDecimalArray = messageEncoder.GetMessageAsDecimalArray();
 
             DataGroupInformation[] blockStructureInformation = Config.GetDataGroupInformation(qrVersion, errorCorrectionLevel);
             CodewordBlocks qrCodeBlocks = new CodewordBlocks(true);
@@ -396,63 +396,60 @@ namespace QRCode
                 for (byte j = 0; j < blockStructureInformation[i].NumberOfBlocks; j++)
                 {
                     end_position += blockStructureInformation[i].NumberOfDataCodewordsPerBlock;
-                    CodewordBlock cwws_length = new CodewordBlock((byte)(end_position - start_position));
-                    if (cwws_length.Data.Length > maxLength)
+                    CodewordBlock dataCodewordBlock = new CodewordBlock((byte)(end_position - start_position));
+                    if (dataCodewordBlock.Data.Length > maxLength)
                     {
-                        maxLength = (byte)cwws_length.Data.Length;
+                        maxLength = (byte)dataCodewordBlock.Data.Length;
                     }
 
                     //Datencodewörter des Blocks übernehmen
-                    ushort fillValue;
-                    for (fillValue = start_position; fillValue < end_position; fillValue++)
+                    ushort messageIndex;
+                    for (messageIndex = start_position; messageIndex < end_position; messageIndex++)
                     {
-                        cwws_length.Data[cwws_length.Data.Length - (end_position - fillValue)] = finalMessageAsDecimalArray[fillValue];
-                        start_position = fillValue;
+                        dataCodewordBlock.Data[dataCodewordBlock.Data.Length - (end_position - messageIndex)] = finalMessageAsDecimalArray[messageIndex];
+                        start_position = messageIndex;
                     }
                     start_position += 1;
-                    qrCodeBlocks.DataCodeWords.Add(cwws_length);
+                    qrCodeBlocks.DataCodeWords.Add(dataCodewordBlock);
 
-                    qrCodeBlocks.ErrorDataCodeWords.Add(CalculateErrorCorrecturWords(cwws_length));
+                    qrCodeBlocks.ErrorDataCodeWords.Add(CalculateErrorCorrecturWords(dataCodewordBlock));
                 }
             }
 
             //Daten- und Fehlerkorrekturcodewörter der Blöcke werden verschachtelt zusammengefasst
-            List<ushort> codewords_huge_data = new List<ushort>();
-            StringBuilder huge_data = new StringBuilder("");
+            List<ushort> interleavedCodewords = new List<ushort>();
 
-            byte length = maxLength;
-            for (byte i = 0; i < length; i++)
+            for (byte i = 0; i < maxLength; i++)
             {
                 for (byte j = 0; j < qrCodeBlocks.DataCodeWords.Count; j++)
                 {
                     if (i <= qrCodeBlocks.DataCodeWords[j].Data.Length - 1)
                     {
-                        codewords_huge_data.Add(qrCodeBlocks.DataCodeWords[j].Data[i]);
+                        interleavedCodewords.Add(qrCodeBlocks.DataCodeWords[j].Data[i]);
                     }
                 }
             }
-            length = (byte)qrCodeBlocks.ErrorDataCodeWords[0].Data.Length;
-            for (byte i = 0; i < length; i++)
+            for (byte i = 0; i < qrCodeBlocks.ErrorDataCodeWords[0].Data.Length; i++)
             {
                 for (byte j = 0; j < qrCodeBlocks.ErrorDataCodeWords.Count; j++)
                 {
                     if (i <= qrCodeBlocks.ErrorDataCodeWords[j].Data.Length - 1)
                     {
-                        codewords_huge_data.Add(qrCodeBlocks.ErrorDataCodeWords[j].Data[i]);
+                        interleavedCodewords.Add(qrCodeBlocks.ErrorDataCodeWords[j].Data[i]);
                     }
                 }
             }
 
             //Jedes Codewort wird als Bitfolge angehängt.
-            huge_data = new StringBuilder("");
-            for (int i = 0; i < codewords_huge_data.Count; i++)
+            StringBuilder interleavedBits = new StringBuilder("");
+            for (int i = 0; i < interleavedCodewords.Count; i++)
             {
-                huge_data.Append(GetDigitAsBinary(codewords_huge_data[i], QRCodeConfiguration.BITNUMBER_IN_BYTE));
+                interleavedBits.Append(GetDigitAsBinary(interleavedCodewords[i], QRCodeConfiguration.BITNUMBER_IN_BYTE));
             }
 
             //Restbits auffüllen
-            huge_data.Append("".PadLeft(Config.GetNumberOfRequiredRemainderBits(qrVersion), '0'));
-            return huge_data.ToString();
+            interleavedBits.Append("".PadLeft(Config.GetNumberOfRequiredRemainderBits(qrVersion), '0'));
+            return interleavedBits.ToString();
         }
 
         /// <summary>
@@ -460,7 +457,7 @@ namespace QRCode
         /// </summary>
         private string GetDigitAsBinary(ushort digit, ushort bitLength)
         {
-            return Convert.ToString((int)digit, 2).PadLeft(bitLength, '0');
+            return Convert.ToString(digit, 2).PadLeft(bitLength, '0');
         }
 
 
