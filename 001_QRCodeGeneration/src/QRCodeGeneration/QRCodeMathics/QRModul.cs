@@ -153,7 +153,7 @@ namespace QRCode
             {
                 for (byte column = 0; column < dimension; column++)
                 {
-                    qrCode[column, row] = qrMatrix[column, row].Value;
+                    qrCode[row, column] = qrMatrix[row, column].Value;
                 }
             }
 
@@ -168,7 +168,7 @@ namespace QRCode
             for (byte count = 1; count < timingLength; count++)
             {
                 //7 gibt den Versatz zum Finder-Pattern an
-                byte index = (byte)(7 + count);
+                byte index = (byte)(FINDERPATTERN_OUTSIDEFRAME_LENGTH + count);
 
                 //ist das Modul an gerader Position, so wird es schwarz gefärbt
                 if (index % 2 == 0)
@@ -424,7 +424,7 @@ namespace QRCode
                 }
             }
 
-            qrMatrix = (QRModul[,])newQRMatrix.Clone();
+            qrMatrix = newQRMatrix;
         }
 
         private void CalculateFormatBitPositions()
@@ -498,26 +498,26 @@ namespace QRCode
                 //untere linke Ecke wird bearbeitet
 
                 int bitIndex = 0;
-                for (int row = 5; row >= 0; row--)
+                for (int column = VERSIONMODULBLOCK_BIGSIDE_LENGTH - 1; column >= 0; column--)
                 {
                     for (int offsetRow = 0; offsetRow < VERSIONMODULBLOCK_SMALLSIDE_LENGTH; offsetRow++)
                     {
                         bit = byte.Parse(bits[bitIndex].ToString());
-                        int column = modulLastIndex - FINDERPATTERN_OUTSIDEFRAME_LENGTH - FINDERPATTERN_SEPARATOR_SMALLSIDE_LENGTH - offsetRow;
-                        qrMatrix[column, row] = new QRModul(bit, true);
+                        int row = modulLastIndex - FINDERPATTERN_OUTSIDEFRAME_LENGTH - FINDERPATTERN_SEPARATOR_SMALLSIDE_LENGTH - offsetRow;
+                        qrMatrix[row, column] = new QRModul(bit, true);
                         bitIndex++;
                     }
                 }
 
                 //obere rechte Ecke wird bearbeitet
                 bitIndex = 0;
-                for (int column = 5; column >= 0; column--)
+                for (int row = VERSIONMODULBLOCK_BIGSIDE_LENGTH - 1; row >= 0; row--)
                 {
                     for (int offsetColumn = 0; offsetColumn < VERSIONMODULBLOCK_SMALLSIDE_LENGTH; offsetColumn++)
                     {
                         bit = byte.Parse(bits[bitIndex].ToString());
-                        int row = modulLastIndex - FINDERPATTERN_OUTSIDEFRAME_LENGTH - FINDERPATTERN_SEPARATOR_SMALLSIDE_LENGTH - offsetColumn;
-                        qrMatrix[column, row] = new QRModul(bit, true);
+                        int column = modulLastIndex - FINDERPATTERN_OUTSIDEFRAME_LENGTH - FINDERPATTERN_SEPARATOR_SMALLSIDE_LENGTH - offsetColumn;
+                        qrMatrix[row, column] = new QRModul(bit, true);
                         bitIndex++;
                     }
                 }
