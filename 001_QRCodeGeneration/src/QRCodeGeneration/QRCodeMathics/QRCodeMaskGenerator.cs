@@ -167,20 +167,20 @@ namespace QRCode
 
             if (rowWise)
             {
-                blacks1 = (byte)(qrMatrixWithEdge[row, (column + 1)].Value + qrMatrixWithEdge[row, (column + 5)].Value + qrMatrixWithEdge[row, (column + 9)].Value);
-                whites1 = (byte)(qrMatrixWithEdge[row, (column + 4)].Value + qrMatrixWithEdge[row, (column + 6)].Value);
+                whites1 = (byte)(qrMatrixWithEdge[row, (column + 1)].Value + qrMatrixWithEdge[row, (column + 5)].Value + qrMatrixWithEdge[row, (column + 9)].Value);
+                blacks1 = (byte)(qrMatrixWithEdge[row, (column + 4)].Value + qrMatrixWithEdge[row, (column + 6)].Value);
                 whites2 = (byte)(qrMatrixWithEdge[row, column].Value + qrMatrixWithEdge[row, (column + 2)].Value + qrMatrixWithEdge[row, (column + 3)].Value);
                 blacks2 = (byte)(qrMatrixWithEdge[row, (column + 7)].Value + qrMatrixWithEdge[row, (column + 8)].Value + qrMatrixWithEdge[row, (column + 10)].Value);
             }
             else
             {
-                blacks1 = (byte)(qrMatrixWithEdge[row + 1, column].Value + qrMatrixWithEdge[row + 5, column].Value + qrMatrixWithEdge[row + 9, column].Value);
-                whites1 = (byte)(qrMatrixWithEdge[row + 4, column].Value + qrMatrixWithEdge[row + 6, column].Value);
+                whites1 = (byte)(qrMatrixWithEdge[row + 1, column].Value + qrMatrixWithEdge[row + 5, column].Value + qrMatrixWithEdge[row + 9, column].Value);
+                blacks1 = (byte)(qrMatrixWithEdge[row + 4, column].Value + qrMatrixWithEdge[row + 6, column].Value);
                 whites2 = (byte)(qrMatrixWithEdge[row, column].Value + qrMatrixWithEdge[row + 2, column].Value + qrMatrixWithEdge[row + 3, column].Value);
                 blacks2 = (byte)(qrMatrixWithEdge[row + 7, column].Value + qrMatrixWithEdge[row + 8, column].Value + qrMatrixWithEdge[row + 10, column].Value);
             }
 
-            if (blacks1 == 0 && whites1 == 2)
+            if (whites1 == 0 && blacks1 == 2)
             {
                 correctPattern = whites2 == 3 && blacks2 == 0 || whites2 == 0 && blacks2 == 3;
             }
@@ -285,7 +285,7 @@ namespace QRCode
 
                     break;
                 case QRMaskPattern.Mask4:
-                    if ((Math.Truncate((double)(rowIndex / 2)) + Math.Truncate((double)(columnIndex / 3))) % 2 == 0)
+                    if ((rowIndex / 2 + columnIndex / 3) % 2 == 0)
                     {
                         bit = 1;
                     }
