@@ -54,9 +54,9 @@ namespace QRCode
         private QRCodeConfiguration()
         {
             //Umgebungspfad der configdatei
-            string config_Dir = System.IO.Path.GetFullPath(System.IO.Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Packages/Configuration/Files"));
-            string config_Datei_Path = System.IO.Path.GetFullPath(System.IO.Path.Combine(config_Dir, "qrcode_config.xml"));
-            string config_Datei_Schma_Path = System.IO.Path.GetFullPath(System.IO.Path.Combine(config_Dir, "qrcode_config.xsd"));
+            string config_Dir = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Packages/Configuration/Files"));
+            string config_Datei_Path = Path.GetFullPath(Path.Combine(config_Dir, "qrcode_config.xml"));
+            string config_Datei_Schma_Path = Path.GetFullPath(Path.Combine(config_Dir, "qrcode_config.xsd"));
 
             //Prüft den vollqualifizierten Dateinamen einer vollständigen Dateipfades genau darauf, 
             //ob der Computer auf die Datei zugreifen und diese öffnen kann. 
@@ -72,9 +72,8 @@ namespace QRCode
                 XmlSchemaSet coreSchemaSet = new XmlSchemaSet();
                 coreSchemaSet.Add("", config_Datei_Schma_Path);
                 XMLQRConfig.Schemas.Add(coreSchemaSet);
-                ValidationEventHandler eventhandler = new ValidationEventHandler(ValidationEventHandler);
                 //Überprüfung der angegebbenen Attribute auf Vollständigkeit und Korrektheit gegenüber dem gegebenden XML-Schema.
-                XMLQRConfig.Validate(eventhandler);
+                XMLQRConfig.Validate(ValidationEventHandler);
             }
             catch
             {
@@ -213,8 +212,7 @@ namespace QRCode
         internal string GetVersionInformationBitString(byte qrVersion)
         {
             string nodePath = string.Format("{0}qr-code[@version='{1}']/version-information-string", NODE_PATH_QRCODEINFORMATION, qrVersion);
-            string versionString = XMLQRConfig.SelectSingleNode(nodePath).InnerText;
-            return versionString;
+            return XMLQRConfig.SelectSingleNode(nodePath).InnerText;
         }
 
         /// <summary>
@@ -259,7 +257,7 @@ namespace QRCode
             XmlNodeList node = XMLQRConfig.SelectNodes(nodePath);
             if (node.Count != 2)
             {
-                throw new ArgumentNullException(string.Format("Es müssen genau {0} Datensätze mit den GroupDataDescriptions vorhanden sein, aktuell sind es {1} in der XML-Configdatei gefunden", (byte)2, node.Count));
+                throw new ArgumentNullException(string.Format("Es müssen genau {0} Datensätze mit den GroupDataDescriptions vorhanden sein, aktuell sind es {1} in der XML-Configdatei gefunden", 2, node.Count));
             }
             for (byte i = 0; i < 2; i++)
             {

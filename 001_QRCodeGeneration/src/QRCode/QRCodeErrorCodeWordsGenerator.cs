@@ -396,7 +396,7 @@ namespace QRCode
                 for (byte j = 0; j < blockStructureInformation[i].NumberOfBlocks; j++)
                 {
                     end_position += blockStructureInformation[i].NumberOfDataCodewordsPerBlock;
-                    CodewordBlock dataCodewordBlock = new CodewordBlock((byte)(end_position - start_position));
+                    CodewordBlock dataCodewordBlock = new CodewordBlock(end_position - start_position);
                     if (dataCodewordBlock.Data.Length > maxLength)
                     {
                         maxLength = (byte)dataCodewordBlock.Data.Length;

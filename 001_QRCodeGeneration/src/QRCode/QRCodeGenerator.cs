@@ -97,7 +97,7 @@ namespace QRCode
             }
 
             //Nur die Fehlerkorrekturlevel L bis H sind zulässig.
-            if ((byte)errorCorrectionLevel <= 3)
+            if (errorCorrectionLevel <= QRErrorCorrectionLevel.H)
             {
                 this.ErrorCorrectionLevel = errorCorrectionLevel;
             }
@@ -129,8 +129,8 @@ namespace QRCode
         /// <returns></returns>
         private QREncodingMode GetBestEncodingMode()
         {
-            Regex sample_regex_numeric = new Regex("[^0-9]");
-            if (!sample_regex_numeric.IsMatch(message))//Nur Ziffern enthalten
+            Regex nonDigitRegex = new Regex("[^0-9]");
+            if (!nonDigitRegex.IsMatch(message))//Nur Ziffern enthalten
             {
                 return QREncodingMode.Numeric;
             }
@@ -231,19 +231,19 @@ namespace QRCode
             {
                 for (byte j = 0; j < qrMatrix.GetLength(0); j++)
                 {
-                    int y = j * qrModulWidthOnImage;
-                    int x = i * qrModulWidthOnImage;
+                    int x = j * qrModulWidthOnImage;
+                    int y = i * qrModulWidthOnImage;
                     if (qrMatrix[i, j] == 0)
                     {
-                        bitmap.SetPixel(y, x, Color.White);
+                        bitmap.SetPixel(x, y, Color.White);
                         filler = brushWhite;
                     }
                     else
                     {
-                        bitmap.SetPixel(y, x, Color.Black);
+                        bitmap.SetPixel(x, y, Color.Black);
                         filler = brushBlack;
                     }
-                    graphics.FillRectangle(filler, y, x, qrModulWidthOnImage, qrModulWidthOnImage);
+                    graphics.FillRectangle(filler, x, y, qrModulWidthOnImage, qrModulWidthOnImage);
                 }
             }
             return bitmap;

@@ -12,8 +12,8 @@ namespace QRCode
 
         protected override string GetMessageAsBinaryString()
         {
-            System.Text.Encoding httpEncoding = Encoding.GetEncoding(28591);
-            byte[] messageAsByte = httpEncoding.GetBytes(this.qrCodeMessage);
+            Encoding latin1Encoding = Encoding.GetEncoding(28591);
+            byte[] messageAsByte = latin1Encoding.GetBytes(this.qrCodeMessage);
             StringBuilder stringBuilder = new StringBuilder("");
             for (int i = 0; i < messageAsByte.Length; i++)
             {
